@@ -126,7 +126,7 @@ internal sealed class FileService : IFileService
 
     public (ResponseErrorCode, string) DeleteFile(ApiFileMetaData file, string folder)
     {
-        return this.DeleteFile(file.FileName, folder);
+        return this.DeleteFile(file.FileId, folder);
     }
 
     public (ResponseErrorCode, string) DeleteFiles(ApiFileMetaData[] files, string folder)
@@ -181,6 +181,13 @@ internal sealed class FileService : IFileService
             Directory.CreateDirectory(folderPath);
         }
 
-        return (true, "Success", new ApiFileMetaData(fileId, fileExt, file.Length, file.FileName, folderPath));
+        return (true, "Success", new ApiFileMetaData
+        {
+            FileId = fileId,
+            FileExt = fileExt,
+            FilePath = Path.Combine(folderPath, fileId),
+            FileUrl = ApiFilePathHelper.CStandardFolderUrlPath.Replace("{folder}", folder).Replace("{fileId}", fileId).Replace("{fileExt}", fileExt),
+            Size = file.Length
+        });
     }
 }

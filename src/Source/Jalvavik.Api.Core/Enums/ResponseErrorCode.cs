@@ -1,0 +1,13 @@
+namespace Jalvavik.Api.Core.Enums
+{
+    public enum ResponseErrorCode
+    {
+        Ok,
+        Success,
+        ValidationFailed,
+        BadRequest,
+        NotFound,
+        InvalidConfiguration,
+        ServerError
+    }
+}
