@@ -17,6 +17,7 @@ namespace Jalvavik.Api.Files.Dependency
             services.Configure(options);
 
             services.AddTransient<IApiFileService, ApiFileService>();
+            services.AddTransient<IFileService, FileService>();
 
             var lConfig = new ApiFilesOptions();
 
