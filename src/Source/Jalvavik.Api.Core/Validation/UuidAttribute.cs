@@ -4,10 +4,6 @@ namespace Jalvavik.Api.Core.Validation
 {
     public class UuidAttribute : ValidationAttribute
     {
-        public UuidAttribute() : base("The value is not a valid UUID.")
-        {
-        }
-
         public override bool IsValid(object value)
         {
             return System.Guid.TryParse(value?.ToString(), out _);
