@@ -102,7 +102,7 @@ internal sealed class FileService : IFileService
 
         var file = Path.Combine(path, folder, fileId);
 
-        return !File.Exists(file) ? null : new FileStream(file, FileMode.Open);
+        return !File.Exists(file) ? null : new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
     }
 
     public (ResponseErrorCode, string) DeleteFile(string fileId, string folder)

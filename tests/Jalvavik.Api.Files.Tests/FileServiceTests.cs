@@ -54,9 +54,15 @@ namespace Jalvavik.Api.Files.Tests
         }
 
         [Fact]
-        public async Task FilesController_ServesSavedFile()
+        public async Task FilesController_ServesSavedFile_ReadOnly()
         {
             var lSaved = await Service.SaveFileAsync(Upload("a.txt", "hello"), "docs", CAllowed);
+            System.IO.File.SetAttributes(lSaved.Item3.FilePath, System.IO.FileAttributes.ReadOnly);
+
+            using (var lStream = Service.GetFile(lSaved.Item3.FileId, "docs"))
+            {
+                Assert.False(lStream.CanWrite);
+            }
 
             var lResponse = await Client.GetAsync($"Files/docs/{lSaved.Item3.FileId}/txt");
 
