@@ -16,7 +16,7 @@ namespace Jalvavik.Api.Files.Controllers
             _fileService = fileService;
         }
 
-        [HttpGet($"{{folder}}/{{fileId}}/{{fileExt}}")]
+        [HttpGet(ApiFilePathHelper.CStandardFolderUrlSegment)]
         [AllowAnonymous]
         public IActionResult GetFile(string folder, [Uuid] string fileId, string fileExt)
         {

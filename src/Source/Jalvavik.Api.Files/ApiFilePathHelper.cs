@@ -6,7 +6,7 @@ namespace Jalvavik.Api.Files
     {
         public const string CStandardUrlRoot = "apiFiles";
         public const string CStandardFolderUrlSegment = "{folder}/{fileId}/{fileExt}";
-        public const string CStandardFolderUrlPath = $"{CStandardUrlRoot}/{{folder}}/{{fileId}}/{{fileExt}}";
+        public const string CStandardFolderUrlPath = $"{CStandardUrlRoot}/{CStandardFolderUrlSegment}";
 
         public static string GetFileIdFromStandardUrlPath(string path)
         {
